@@ -181,6 +181,7 @@ namespace MVCSample {
 	using System.Web;
 	using System.Web.Mvc;
 	using System.Web.Routing;
+	using Unity;
 
 	public class MvcApplication : System.Web.HttpApplication {
 		public static void RegisterGlobalFilters(GlobalFilterCollection filters) {
@@ -208,7 +209,7 @@ namespace MVCSample {
 			RegisterGlobalFilters(GlobalFilters.Filters);
 			RegisterRoutes(RouteTable.Routes);
 			// dependency resolver inj
-			var container = new Microsoft.Practices.Unity.UnityContainer();
+			var container = new Unity.UnityContainer();
 			// RegisterController has no parameterless constructor, so it has to be registered
 			// here; for unregistered types GetService returns null and MVC falls back to its
 			// default activator, which cannot build it.
@@ -500,11 +501,11 @@ namespace MVCSample {
     using System.Linq;
     using System.Web;
     using System.Web.Mvc;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
 	public class UnityDepandencyResolver : IDependencyResolver {
-		protected Microsoft.Practices.Unity.IUnityContainer container;
-		public UnityDepandencyResolver(Microsoft.Practices.Unity.IUnityContainer container) {
+		protected Unity.IUnityContainer container;
+		public UnityDepandencyResolver(Unity.IUnityContainer container) {
 			if (container == null) {
 				throw new ArgumentNullException("container");
 			}
