@@ -123,6 +123,8 @@ namespace MVCSample.Controllers {
 			try {
 				if (isValidSubmitCaptcha) {
 					if (ModelState.IsValid) {
+						dbContext.AddToEmpRegistrations(modelEmpRegistration);
+						dbContext.SaveChanges();
 					}
 					return RedirectToAction("Create");
 				}
@@ -152,7 +154,7 @@ namespace MVCSample.Controllers {
 		[HttpPost]
 		public ActionResult Edit(int id, FormCollection collection) {
 			try {
-				return RedirectToAction("Index");
+				return RedirectToAction("Verify", "Register");
 			}
 			catch {
 				return View();
@@ -166,7 +168,7 @@ namespace MVCSample.Controllers {
 		[HttpPost]
 		public ActionResult Delete(int id, FormCollection collection) {
 			try {
-				return RedirectToAction("Index");
+				return RedirectToAction("Verify", "Register");
 			}
 			catch {
 				return View();
@@ -439,7 +441,7 @@ namespace MVCSample.Register {
 					dbContext.SaveChanges();
 
 				}
-				return RedirectToAction("Index");
+				return RedirectToAction("Verify", "Register");
 			}
 			catch {
 				return View();
@@ -452,7 +454,7 @@ namespace MVCSample.Register {
 		[HttpPost]
 		public ActionResult Edit(int id, FormCollection collection) {
 			try {
-				return RedirectToAction("Index");
+				return RedirectToAction("Verify", "Register");
 			}
 			catch {
 				return View();
@@ -466,7 +468,7 @@ namespace MVCSample.Register {
 		[HttpPost]
 		public ActionResult Delete(int id, FormCollection collection) {
 			try {
-				return RedirectToAction("Index");
+				return RedirectToAction("Verify", "Register");
 			}
 			catch {
 				return View();
