@@ -140,7 +140,7 @@ namespace MVCSample.Controllers {
 		public static bool ValidateCaptcha(string response) {
 			string secret = WebConfigurationManager.AppSettings["recaptchaPrivateKey"];
 			var client = new WebClient();
-			var reply = client.DownloadString(string.Format("https://www.google.com/recaptcha/api/siteverify?secret={0}&response={1}", secret, response));
+			var reply = client.DownloadString(string.Format(WebConfigurationManager.AppSettings["recaptchaVerifyUrl"] + "?secret={0}&response={1}", secret, response));
 			// The service reports failure as "success": false, so a rejected token yields false
 			// here rather than an exception.
 			var captchaResponse = JsonConvert.DeserializeObject<CaptchaResponse>(reply);
