@@ -84,6 +84,13 @@ namespace MVCSample.Controllers {
 			ObjEmp = IEmp;
 		}
 
+		protected override void Dispose(bool disposing) {
+			if (disposing) {
+				dbContext.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
 		public ActionResult Html(string file) {
 			return Content("We have sucessfully called this Html Method");
 		}
@@ -125,26 +132,29 @@ namespace MVCSample.Controllers {
 					if (ModelState.IsValid) {
 						dbContext.AddToEmpRegistrations(modelEmpRegistration);
 						dbContext.SaveChanges();
+						return RedirectToAction("Create");
 					}
-					return RedirectToAction("Create");
+					return View(modelEmpRegistration);
 				}
 				else {
 					return Content("You have put wrong Captcha,Please ensure the authenticity !!!");
 				}
 			}
-			catch {
-				return View();
+			catch (Exception ex) {
+				ModelState.AddModelError("", ex.GetBaseException().Message);
+				return View(modelEmpRegistration);
 			}
 		}
 
 		public static bool ValidateCaptcha(string response) {
 			string secret = WebConfigurationManager.AppSettings["recaptchaPrivateKey"];
-			var client = new WebClient();
-			var reply = client.DownloadString(string.Format(WebConfigurationManager.AppSettings["recaptchaVerifyUrl"] + "?secret={0}&response={1}", secret, response));
-			// The service reports failure as "success": false, so a rejected token yields false
-			// here rather than an exception.
-			var captchaResponse = JsonConvert.DeserializeObject<CaptchaResponse>(reply);
-			return Convert.ToBoolean(captchaResponse.Success);
+			using (var client = new WebClient()) {
+				var reply = client.DownloadString(string.Format(WebConfigurationManager.AppSettings["recaptchaVerifyUrl"] + "?secret={0}&response={1}", secret, response));
+				// The service reports failure as "success": false, so a rejected token yields false
+				// here rather than an exception.
+				var captchaResponse = JsonConvert.DeserializeObject<CaptchaResponse>(reply);
+				return Convert.ToBoolean(captchaResponse.Success);
+			}
 		}
 		public ActionResult Edit(int id) {
 			var temp = ViewData["EmployeeRegistration"];
@@ -192,9 +202,9 @@ namespace MVCSample {
 
 		public static void RegisterRoutes(RouteCollection routes) {
 			routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
-			 // With this set, requests whose URL matches a physical file are also run through the
-			 // routes below rather than served directly; only the .axd pattern above is excluded.
-			 routes.RouteExistingFiles = true;
+			 // Left false, requests whose URL matches a physical file are served directly rather
+			 // than run through the routes below.
+			 routes.RouteExistingFiles = false;
 			// A bare URL lands on Register/Verify. The namespaces list makes MVCSample.Controllers
 			// the first place searched when two controllers share a name.
 			routes.MapRoute(
@@ -421,6 +431,12 @@ namespace MVCSample.Register {
 	
 	public class Register2Controller : Controller {
 		private EmployeeEntities1 dbContext=new EmployeeEntities1();
+		protected override void Dispose(bool disposing) {
+			if (disposing) {
+				dbContext.Dispose();
+			}
+			base.Dispose(disposing);
+		}
 		public ActionResult RegisterAction() {		
 		return Content("Called RegisterAction method 'MVCSample.Register' ");
 		}
@@ -437,14 +453,15 @@ namespace MVCSample.Register {
 				if (ModelState.IsValid) {
 					dbContext.AddToEmpRegistrations(modelEmpRegistration);
 					// Nothing is written until SaveChanges; a failure there, such as a null Name,
-					// ends in the catch and redisplays the view.
+					// ends in the catch and redisplays the form with its reason.
 					dbContext.SaveChanges();
-
+					return RedirectToAction("Verify", "Register");
 				}
-				return RedirectToAction("Verify", "Register");
+				return View(modelEmpRegistration);
 			}
-			catch {
-				return View();
+			catch (Exception ex) {
+				ModelState.AddModelError("", ex.GetBaseException().Message);
+				return View(modelEmpRegistration);
 			}
 		}
 		public ActionResult Edit(int id) {

@@ -41,6 +41,10 @@ public class SiteTests : SiteClient {
     }
 
     [Fact]
+    public async Task ExistingFilesAreServedAsTheyAre() =>
+        Assert.Contains("g-recaptcha-response", await Get("/stubs/recaptcha/api.js"));
+
+    [Fact]
     public async Task Register2CreateSavesEmployeesWithTheNextIds() {
         string first = NewName(), second = NewName();
         Assert.Equal("/", (await Post("/Register2/Create", ("Name", first), ("Address", "1 Road"), ("City", "Oslo"))).Headers.Location?.OriginalString);
@@ -54,6 +58,9 @@ public class SiteTests : SiteClient {
         var address = NewName();
         var page = await (await Post("/Register2/Create", ("Address", address))).Content.ReadAsStringAsync();
         Assert.Contains("name=\"Name\"", page);
+        page = await (await Post("/Register2/Create", ("Name", ""), ("Address", address))).Content.ReadAsStringAsync();
+        Assert.Contains("The value &#39;&#39; is invalid.", page);
+        Assert.Contains($"value=\"{address}\"", page);
         Assert.DoesNotContain(address, await Get("/"));
     }
 
@@ -78,6 +85,8 @@ public class SiteTests : SiteClient {
         var reply = await Post("/Register/Create", ("Name", name), ("City", "Bern"), ("g-recaptcha-response", "ticked"));
         Assert.Equal("/Register/Create", reply.Headers.Location?.OriginalString);
         await ListedId(name);
+        reply = await Post("/Register/Create", ("Name", ""), ("g-recaptcha-response", "ticked"));
+        Assert.Contains("The value &#39;&#39; is invalid.", await reply.Content.ReadAsStringAsync());
     }
 
     [Fact]
