@@ -3,9 +3,7 @@ namespace MVCSample.Controllers {
 	using System.Linq;
 	using System.Collections.Generic;
 	using System.Web.Mvc;
-	using Microsoft.CSharp.RuntimeBinder;
 	using MVCSample.Models;
-	using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 	public class HomeController : Controller {
 		public ViewResult Index() {
@@ -13,7 +11,7 @@ namespace MVCSample.Controllers {
 			// request.
 			object o = TempData.Peek("EmployeeRegistration");
 			int hour = DateTime.Now.Hour;
-			((dynamic)ViewBag).Greeting = hour < 12 ? "Good morning" : "Good afternoon";
+			ViewBag.Greeting = hour < 12 ? "Good morning" : "Good afternoon";
 			return View();
 		}
 	[HttpGet]
@@ -153,7 +151,7 @@ namespace MVCSample.Controllers {
 				// The service reports failure as "success": false, so a rejected token yields false
 				// here rather than an exception.
 				var captchaResponse = JsonConvert.DeserializeObject<CaptchaResponse>(reply);
-				return Convert.ToBoolean(captchaResponse.Success);
+				return captchaResponse.Success;
 			}
 		}
 		public ActionResult Edit(int id) {
