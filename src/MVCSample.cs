@@ -9,7 +9,7 @@ namespace MVCSample.Controllers {
 		public ViewResult Index() {
 			// Peek reads without marking the entry for removal, so it survives into the next
 			// request.
-			object o = TempData.Peek("EmployeeRegistration");
+			TempData.Peek("EmployeeRegistration");
 			int hour = DateTime.Now.Hour;
 			ViewBag.Greeting = hour < 12 ? "Good morning" : "Good afternoon";
 			return View();
@@ -95,7 +95,6 @@ namespace MVCSample.Controllers {
 		[HandleError(ExceptionType = typeof(InvalidOperationException), View = "Error")]
 		
 		public ActionResult Verify() {
-			var x = ModelState.Values;
 			if(TempData["EmployeeRegistration"]!=null)
 			{
 				TempData["EmployeeRegistration"]=ObjEmp.GetEmpRegistrationsDetails();
@@ -112,11 +111,11 @@ namespace MVCSample.Controllers {
 			return View("Verify", TempData["EmployeeRegistration"]);
 		}
 		public ViewResult Details(int id) {
-    object o = TempData.Peek("EmployeeRegistration");
+    TempData.Peek("EmployeeRegistration");
 			return View();
 		}
 		public ActionResult Create() {
-    object o = TempData.Peek("EmployeeRegistration");			
+    TempData.Peek("EmployeeRegistration");			
 			return View();
 		}
 
@@ -155,7 +154,6 @@ namespace MVCSample.Controllers {
 			}
 		}
 		public ActionResult Edit(int id) {
-			var temp = ViewData["EmployeeRegistration"];
 			return View();
 		}
 	
@@ -542,14 +540,13 @@ namespace MVCSample {
 		}
 
 		public IEnumerable<object> GetServices(Type serviceType) {
-			List<object> obj=new List<object>();
 			// Multi-service lookups need an empty sequence rather than null when nothing is
 			// registered.
 			if (this.container.IsRegistered(serviceType)) {
 				return container.ResolveAll(serviceType);
 			}
 			else {
-				return obj;
+				return new List<object>();
 			}
 		}
 	/// <summary>
