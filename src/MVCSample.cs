@@ -16,26 +16,26 @@ namespace MVCSample.Controllers {
 		}
 	[HttpGet]
 		public ActionResult RsvpForm() {
-			ParentModel obj=new ParentModel();
+			ParentModel parentModel=new ParentModel();
 			List<GuestResponse> listResponse = new List<GuestResponse>();
 			listResponse.Add(new GuestResponse{Name="Alex Morgan",Email="alex@mail.example",WillAttend=true});
 			listResponse.Add(new GuestResponse{Name="Jamie Fowler",Email="jamie@mail.example",WillAttend=true});
 			listResponse.Add(new GuestResponse{Name="Robin Hale",Email="robin@mail.example",WillAttend=true});
 			
-			obj.GuestResponse=listResponse;
+			parentModel.GuestResponse=listResponse;
 			
 			List<GuestCheck> guestCheck = new List<GuestCheck>();
 			guestCheck.Add(new GuestCheck{GuestName="Alex Morgan",GuestPhone="5550100001"});
 			guestCheck.Add(new GuestCheck{GuestName="Jamie Fowler",GuestPhone="5550100002"});
 			guestCheck.Add(new GuestCheck{GuestName="Robin Hale",GuestPhone="5550100003"});
 
-			obj.GuestCheck=guestCheck;
+			parentModel.GuestCheck=guestCheck;
 
-			List<ParentModel> l= new List<ParentModel>();	
-			l.Add(obj);
+			List<ParentModel> parentModels= new List<ParentModel>();	
+			parentModels.Add(parentModel);
 			// The view receives a one-element sequence of ParentModel, so its model type must be
 			// an enumerable.
-			return View(l.AsEnumerable());	
+			return View(parentModels.AsEnumerable());	
 		}
 	[HttpPost]
 		public ViewResult RsvpForm(GuestResponse guestResponse) {
@@ -78,8 +78,8 @@ namespace MVCSample.Controllers {
 		private MVCSample.Services.IEmployee ObjEmp;
 		private EmployeeEntities1 dbContext = new EmployeeEntities1();
 
-		public RegisterController(MVCSample.Services.IEmployee IEmp) {
-			ObjEmp = IEmp;
+		public RegisterController(MVCSample.Services.IEmployee employee) {
+			ObjEmp = employee;
 		}
 
 		protected override void Dispose(bool disposing) {
