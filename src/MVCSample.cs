@@ -223,7 +223,7 @@ namespace MVCSample {
 			// default activator, which cannot build it.
 			container.RegisterType<Controllers.RegisterController>();
 			container.RegisterType<MVCSample.Services.IEmployee,MVCSample.Services.Employee>();
-System.Web.Mvc.DependencyResolver.SetResolver(new UnityDepandencyResolver(container));
+System.Web.Mvc.DependencyResolver.SetResolver(new UnityDependencyResolver(container));
 		
 		}
 	}
@@ -518,9 +518,9 @@ namespace MVCSample {
     using System.Web.Mvc;
     using Unity;
 
-	public class UnityDepandencyResolver : IDependencyResolver {
+	public class UnityDependencyResolver : IDependencyResolver {
 		protected Unity.IUnityContainer container;
-		public UnityDepandencyResolver(Unity.IUnityContainer container) {
+		public UnityDependencyResolver(Unity.IUnityContainer container) {
 			if (container == null) {
 				throw new ArgumentNullException("container");
 			}
